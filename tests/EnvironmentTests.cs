@@ -126,16 +126,17 @@ public class EnvironmentTests
         AssertNear(10 * -0.005f - 2f, env.GetAccumulatedReward());
 
         // 25 of half platform plus 2 of allowance; falling is 5 below the centre
+        env.ResetEnvironment(1f);
+        env.agent.transform.position = centre + new Vector3(26.9f, 1f, -26.9f);
+        Steps(env, 1);
+        Assert.False(env.IsDone());
         foreach (Vector3 offset in new[] { new Vector3(27.1f, 1f, 0f), new Vector3(0f, 1f, -27.1f), new Vector3(0f, -5.1f, 0f) })
         {
             env.ResetEnvironment(1f);
-            env.agent.transform.position = centre + new Vector3(26.9f, 1f, 0f);
-            Steps(env, 1);
-            Assert.False(env.IsDone());
             env.agent.transform.position = centre + offset;
             Steps(env, 1);
             Assert.True(env.IsDone());
-            AssertNear(2 * -0.005f - 5f, env.GetAccumulatedReward());
+            AssertNear(-0.005f - 5f, env.GetAccumulatedReward());
         }
     }
 

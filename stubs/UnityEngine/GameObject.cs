@@ -88,17 +88,8 @@ namespace UnityEngine
         public Vector3 linearVelocity;
         public Vector3 angularVelocity;
 
-        public Vector3 position
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return transform.rotation; }
-            set { transform.rotation = value; }
-        }
+        public Vector3 position => transform.position;
+        public Quaternion rotation => transform.rotation;
 
         public void MovePosition(Vector3 newPosition) => transform.position = newPosition;
         public void MoveRotation(Quaternion newRotation) => transform.rotation = newRotation;

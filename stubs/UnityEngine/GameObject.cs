@@ -134,7 +134,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime => 0.02f;
     }
 
     // The Console stands in for Unity's Console window.

@@ -156,8 +156,7 @@ public class PathfindingEnvController : MonoBehaviour
     // 获取累积奖励，由MultiEnvManager调用
     public float GetAccumulatedReward()
     {
-        float reward = currentAccumulatedReward;
-        return reward;
+        return currentAccumulatedReward;
     }
 
     public void ClearAccumulatedReward()
@@ -235,16 +234,14 @@ public class PathfindingEnvController : MonoBehaviour
             return;
         }
 
-        float targetActualRadius = 0f;
         // 简化：假设金币是缩放过的基础球体，半径等于缩放因子的一半
-        targetActualRadius = target.localScale.x * 0.5f; // 假设XYZ均匀缩放
+        float targetActualRadius = target.localScale.x * 0.5f; // 假设XYZ均匀缩放
         // A zero or negative scale would give no padding, so a 0.1 minimum is used.
         if (targetActualRadius <= 0) targetActualRadius = 0.1f; // 防止半径为0或负数
 
         // 填充距离 = 金币自身半径 + 期望的额外间隙
         float effectivePadding = spawnPadding + targetActualRadius;
 
-        Vector3 targetLocalPosition = Vector3.zero;
         float minDistanceFromCenter = 1f; // 金币与平台中心（智能体出生点）的最小距离
         float xPos, zPos;
 
@@ -268,8 +265,8 @@ public class PathfindingEnvController : MonoBehaviour
             }
             
             float angle = UnityEngine.Random.Range(0f, Mathf.PI * 2f);
-            xPos = targetLocalPosition.x + Mathf.Cos(angle) * spawnRadius;
-            zPos = targetLocalPosition.z + Mathf.Sin(angle) * spawnRadius;
+            xPos = Mathf.Cos(angle) * spawnRadius;
+            zPos = Mathf.Sin(angle) * spawnRadius;
         }
         else
         {

@@ -249,19 +249,19 @@ public class PathfindingEnvController : MonoBehaviour
         {
             // Factors outside 0..1 are clamped, so 0 always gives the minimum distance and 1 the
             // maximum.
-            float clampedKFactor = Mathf.Clamp01(proximityFactor.Value);
+            float clampedProximityFactor = Mathf.Clamp01(proximityFactor.Value);
 
             // 计算填充后的最大生成距离（是从平台中心算起）
             float maxSpawnRadiusFromCenter = Mathf.Min(platformSize.x, platformSize.y)/2f - effectivePadding;  //注意区分padding和agentMaxDistanceOffPlatform
             maxSpawnRadiusFromCenter = Mathf.Max(minDistanceFromCenter, maxSpawnRadiusFromCenter); // 至少为最小距离
 
             float spawnRadius;
-            if (minDistanceFromCenter >= maxSpawnRadiusFromCenter && clampedKFactor > 0) {
+            if (minDistanceFromCenter >= maxSpawnRadiusFromCenter && clampedProximityFactor > 0) {
                 // 平台空间不足时，金币在最小距离处生成
                 Debug.LogWarning($"Env {EnvId}: Platform might be too small for varied target distances with current padding/radius. Target will spawn near min distance.");
                 spawnRadius = minDistanceFromCenter;
             } else {
-                spawnRadius = Mathf.Lerp(minDistanceFromCenter, maxSpawnRadiusFromCenter, clampedKFactor);
+                spawnRadius = Mathf.Lerp(minDistanceFromCenter, maxSpawnRadiusFromCenter, clampedProximityFactor);
             }
             
             float angle = UnityEngine.Random.Range(0f, Mathf.PI * 2f);
